@@ -1,0 +1,4 @@
+public partial class autoAct {
+	public string nextAct;
+	public float sceneTime;
+}
