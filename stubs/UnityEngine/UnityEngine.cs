@@ -62,7 +62,7 @@ namespace UnityEngine
         static readonly List<(Component owner, IEnumerator routine, float resumeAt)> coroutines = new();
 
         static List<Component> Live() =>
-            GameObject.scene.ToArray().SelectMany(go => go.components).Where(c => c && c is MonoBehaviour).ToList();
+            GameObject.scene.SelectMany(go => go.components).Where(c => c && c is MonoBehaviour).ToList();
 
         internal static object Call(Component target, string message, params object[] args) =>
             target.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(target, args);
