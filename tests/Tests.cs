@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -107,6 +108,15 @@ public class GoogleAnalyticsTests : IDisposable
         Assert.Contains("&ti=T+2&in=Sword&iq=2&", lines[5]);
         Assert.Contains("&t=social&", lines[6]);
         Assert.Contains("&sn=Twitter&sa=Tweet&st=http%3A%2F%2Fx&", lines[6]);
+    }
+
+    [Fact]
+    public void RevenueIsSentWithAPointInACommaLocale()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { Assert.Contains("&tr=4.99&", Sent(() => GoogleAnalytics.LogTransaction("T 1", 4.99f))[0]); }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]

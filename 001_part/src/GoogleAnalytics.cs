@@ -46,16 +46,18 @@ public class GoogleAnalytics : MonoBehaviour
         agent = string.Empty;
         
         string osName = SystemInfo.operatingSystem;
-        // Keeps text from the first digit on; "Mac OS X 10.9.5" gives "10.9.5".
-        osName = osName.Substring(osName.IndexOfAny(new char[] { '1', '2', '3', '4', '5', '6', '7', '8', '9', '0' }));
+        // Keeps text from the first digit on; "Mac OS X 10.9.5" gives "10.9.5", no digit gives "".
+        int versionStart = osName.IndexOfAny(new char[] { '1', '2', '3', '4', '5', '6', '7', '8', '9', '0' });
+        osName = versionStart < 0 ? string.Empty : osName.Substring(versionStart);
         
         doStartSession();
 
         if (AutoLogDeviceInfo) {
             doLogEvent("DeviceType", "Stats", SystemInfo.deviceType.ToString());
             doLogEvent("DeviceModel", "Stats", SystemInfo.deviceModel);
-            // Keeps text before the last space; "Mac OS X 10.9.5" gives "Mac OS X".
-            doLogEvent("OS", "Stats", SystemInfo.operatingSystem.Substring(0, SystemInfo.operatingSystem.LastIndexOf(' ')));
+            // Keeps text before the last space; "Mac OS X 10.9.5" gives "Mac OS X", "Linux" stays whole.
+            int nameEnd = SystemInfo.operatingSystem.LastIndexOf(' ');
+            doLogEvent("OS", "Stats", nameEnd < 0 ? SystemInfo.operatingSystem : SystemInfo.operatingSystem.Substring(0, nameEnd));
             doLogEvent("OSVersion", "Stats", osName);
             doLogEvent("Memory", "Stats", SystemInfo.systemMemorySize.ToString());
             doLogEvent("CPU", "Stats", SystemInfo.processorType);
@@ -169,7 +171,7 @@ public class GoogleAnalytics : MonoBehaviour
         id = WWW.EscapeURL(id);
         // The default -1 omits tr; zero is still sent as "&tr=0".
         if (revenue >= 0.0f) {
-            revenueString = "&tr=" + revenue;
+            revenueString = "&tr=" + revenue.ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
         
         if (currency.Length > 0) {
