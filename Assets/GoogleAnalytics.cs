@@ -45,10 +45,10 @@ public class GoogleAnalytics : MonoBehaviour
 
         agent = string.Empty;
         
-        string osName = SystemInfo.operatingSystem;
+        string osVersion = SystemInfo.operatingSystem;
         // Keeps text from the first digit on; "Mac OS X 10.9.5" gives "10.9.5", no digit gives "".
-        int versionStart = osName.IndexOfAny(new char[] { '1', '2', '3', '4', '5', '6', '7', '8', '9', '0' });
-        osName = versionStart < 0 ? string.Empty : osName.Substring(versionStart);
+        int versionStart = osVersion.IndexOfAny(new char[] { '1', '2', '3', '4', '5', '6', '7', '8', '9', '0' });
+        osVersion = versionStart < 0 ? string.Empty : osVersion.Substring(versionStart);
         
         doStartSession();
 
@@ -58,7 +58,7 @@ public class GoogleAnalytics : MonoBehaviour
             // Keeps text before the last space; "Mac OS X 10.9.5" gives "Mac OS X", "Linux" stays whole.
             int nameEnd = SystemInfo.operatingSystem.LastIndexOf(' ');
             doLogEvent("OS", "Stats", nameEnd < 0 ? SystemInfo.operatingSystem : SystemInfo.operatingSystem.Substring(0, nameEnd));
-            doLogEvent("OSVersion", "Stats", osName);
+            doLogEvent("OSVersion", "Stats", osVersion);
             doLogEvent("Memory", "Stats", SystemInfo.systemMemorySize.ToString());
             doLogEvent("CPU", "Stats", SystemInfo.processorType);
             doLogEvent("CPUCores", "Stats", SystemInfo.processorCount.ToString());
